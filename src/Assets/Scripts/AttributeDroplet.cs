@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class AttributeDroplet : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}
