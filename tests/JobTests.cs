@@ -51,9 +51,9 @@ public class JobTests {
     [Fact]
     public void DashAttack() {
         Arena.Director();
-        var blob = Blob(1, 0);
-        var enemy = Blob(2, -1.4f);
-        enemy.Health = 1.5f;
+        var (blob, enemy) = (Blob(1, 0), Blob(2, -1.4f));
+        blob.AddModAtt("size", 1);
+        enemy.Health = 2.5f;
         Decide(blob);
         Run(10);
         Assert.Equal(0.5f, enemy.Health);

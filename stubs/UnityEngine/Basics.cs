@@ -101,7 +101,7 @@ public static class Input {
     }
 }
 
-public class Animator : Behaviour {
+public class Animator : Component {
     public string State;
 
     public void Play(string stateName) => State = stateName;

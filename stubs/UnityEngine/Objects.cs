@@ -109,9 +109,7 @@ public class Component : Object {
     internal override void Kill() => gameObject.Components.Remove(this);
 }
 
-public class Behaviour : Component { }
-
-public class MonoBehaviour : Behaviour {
+public class MonoBehaviour : Component {
     static readonly HashSet<MonoBehaviour> _awoken = new(), _started = new();
 
     internal void Enable(bool value) {

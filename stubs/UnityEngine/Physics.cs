@@ -88,7 +88,7 @@ public static class Physics {
     }
 }
 
-public class Camera : Behaviour {
+public class Camera : Component {
     public static Camera main => Engine.Objects.Where(g => g.activeInHierarchy).Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c);
     public float fieldOfView = 60;
     public int pixelWidth = 800, pixelHeight = 600;
