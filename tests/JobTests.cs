@@ -1,4 +1,4 @@
-// A test for each job of ../shared/JOBS.md, named after it.
+// One test a job of ../shared/JOBS.md.
 using System;
 using System.Linq;
 using UnityEngine;

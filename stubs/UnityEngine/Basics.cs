@@ -26,7 +26,7 @@ public record struct Vector3(float x, float y, float z) {
     public static implicit operator System.Numerics.Vector3(Vector3 v) => new(v.x, v.y, v.z);
     public static implicit operator Vector3(System.Numerics.Vector3 v) => new(v.X, v.Y, v.Z);
     public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-    public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
+    public override string ToString() => $"({x}, {y}, {z})";
 }
 
 public record struct Quaternion(System.Numerics.Quaternion value) {
@@ -76,7 +76,6 @@ public class AnimationCurve(params Keyframe[] keys) {
         return a.value + (b.value - a.value) * (time - a.time) / (b.time - a.time);
     }
 }
-
 
 public static class Time {
     public static float deltaTime, unscaledDeltaTime, timeScale = 1, fixedDeltaTime = 0.02f;
