@@ -83,7 +83,6 @@ public static class Arena {
         return child;
     }
 
-
     public static Blob Blob(int team, Vector3 position) {
         var blob = Box($"blob {team}", Blobs, position, Vector3.one);
         blob.AddComponent<Rigidbody>();
