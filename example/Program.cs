@@ -121,4 +121,5 @@ public static class Arena {
             Blob(2, new Vector3(4 * i - 4, 0.5f, 5)).gameObject.name = $"blob 2.{i + 1}";
         }
         return (dropper, new GameObject("Scene loader").AddComponent<SceneLoader>());
-    }}
+    }
+}
