@@ -1,4 +1,3 @@
-// One test a job of ../shared/JOBS.md.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -73,14 +72,15 @@ public class JobTests {
 
     [Fact]
     public void WinOrLose() {
-        foreach (var (team, panel) in new[] { (2, "Win panel"), (1, "Lose panel") }) {
+        foreach (var (teams, hits, panel) in new[] { ("211", "10", "Win panel"), ("122", "10", "Lose panel"), ("123", "01", "Lose panel"), ("123", "11", "") }) {
             Engine.Clear();
             Arena.Director();
-            var blobs = new[] { Blob(team, 0), Blob(3 - team, 3), Blob(3 - team, 6) };
+            var blobs = teams.Select((team, i) => Blob(team - '0', 3 * i)).ToArray();
             Run(1);
-            blobs[1].Hit(1);
-            blobs[0].Hit(1);
-            Assert.Equal(panel, Engine.Objects.Single(g => g.GetComponent<Animator>()?.State == "SlideDown").name);
+            foreach (var hit in hits) {
+                blobs[hit - '0'].Hit(1);
+            }
+            Assert.Equal(panel, string.Join("", Engine.Objects.Where(g => g.GetComponent<Animator>()?.State == "SlideDown").Select(g => g.name)));
         }
     }
 
@@ -97,10 +97,12 @@ public class JobTests {
     [Fact]
     public void DroppingDroplets() {
         var (dropper, _) = Arena.Build();
-        dropper.Select(1);
-        Input.mousePosition = new Vector3(400, 300, 0);
-        Input.Pressed.Add(0);
-        Run(1);
+        foreach (var y in new[] { 600, 300 }) {
+            dropper.Select(1);
+            Input.mousePosition = new Vector3(400, y, 0);
+            Input.Pressed.Add(0);
+            Run(1);
+        }
         var drop = Engine.Objects.Single(g => g.name == "speed droplet(Clone)").transform.position;
         Assert.True(Math.Abs(drop.magnitude - 3) < 0.01f && !Engine.Objects.Single(g => g.name == "Target").activeSelf);
     }

@@ -26,7 +26,6 @@ public record struct Vector3(float x, float y, float z) {
     public static implicit operator System.Numerics.Vector3(Vector3 v) => new(v.x, v.y, v.z);
     public static implicit operator Vector3(System.Numerics.Vector3 v) => new(v.X, v.Y, v.Z);
     public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-    public override string ToString() => $"({x}, {y}, {z})";
 }
 
 public record struct Quaternion(System.Numerics.Quaternion value) {

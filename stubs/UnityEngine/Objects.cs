@@ -19,8 +19,8 @@ public class Object {
     public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation) {
         var copies = new Dictionary<Object, Object>();
         foreach (var part in original.Tree().ToList()) {
-            var copy = (GameObject)part.Clone();
-            copy.Components = part.Components.Select(c => (Component)(copies[c] = c.Clone())).ToList();
+            var copy = (GameObject)part.MemberwiseClone();
+            copy.Components = part.Components.Select(c => (Component)(copies[c] = (Object)c.MemberwiseClone())).ToList();
             copies[part] = copy;
             Engine.Objects.Add(copy);
         }
@@ -36,8 +36,6 @@ public class Object {
         root.SetActive(true);
         return root;
     }
-
-    internal Object Clone() => (Object)MemberwiseClone();
 
     internal static void Send(Object receiver, string message, object value = null) {
         var method = receiver.GetType().GetMethod(message, Members);

@@ -65,7 +65,6 @@ public static class Physics {
         _touching = touching;
     }
 
-    // Where a sphere moving along a line meets the mask's boxes, nearest first.
     static IEnumerable<RaycastHit> Cast(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask) {
         var boxes = Boxes(layerMask);
         for (float travelled = 0; travelled <= maxDistance; travelled += Math.Max(radius / 2, 0.01f)) {
@@ -90,11 +89,9 @@ public static class Physics {
 
 public class Camera : Component {
     public static Camera main => Engine.Objects.Where(g => g.activeInHierarchy).Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c);
-    public float fieldOfView = 60;
-    public int pixelWidth = 800, pixelHeight = 600;
 
     public Ray ScreenPointToRay(Vector3 position) {
-        var direction = new Vector3(position.x - pixelWidth / 2f, position.y - pixelHeight / 2f, pixelHeight / 2f / MathF.Tan(fieldOfView * MathF.PI / 360));
+        var direction = new Vector3(position.x - 400, position.y - 300, 300 / MathF.Tan(MathF.PI / 6));
         return new Ray(transform.position, transform.rotation * direction);
     }
 }

@@ -232,6 +232,9 @@ public class Blob : MonoBehaviour {
     }
 
     public void Hit(float damage) {
+        if (Health <= 0) {
+            return;
+        }
         Health -= damage;
         if (Health > 0) {
             return;

@@ -55,13 +55,13 @@ public class Director : MonoBehaviour
         }
 
         _teamsAlive--;
-        if (_teamsAlive > 1) {
+        if (_teamsAlive > 1 && blob.TeamID != _playerTeamId) {
             return;
         }
 
         if (blob.TeamID == _playerTeamId) {
             OnGameLost?.Invoke();
-        } else {
+        } else if (_blobs[_playerTeamId].Count > 0) {
             OnGameWon?.Invoke();
         }
     }

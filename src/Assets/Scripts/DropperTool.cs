@@ -28,7 +28,7 @@ public class DropperTool : MonoBehaviour {
         if (Input.GetKeyDown(KeyCode.Escape)) {
             Deselect();
         }
-        if (SelectedDropletIndex != -1 && Input.GetMouseButtonDown(0)) {
+        if (SelectedDropletIndex != -1 && Target.activeSelf && Input.GetMouseButtonDown(0)) {
             Drop();
         }
     }
